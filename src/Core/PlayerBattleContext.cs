@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BillionWorlds.Core
 {
@@ -21,7 +22,7 @@ namespace BillionWorlds.Core
 
         public int TotalIncome(Battle battle)
         {
-            throw new System.NotImplementedException();
+            return Cities.Values.Sum(c => Rules.CityBaseIncome + c.Level + Rules.WorkshopIncome * c.Upgrades.Count(u => u == CityUpgradeTypeId.Workshop));
         }
     }
 }
