@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,7 +14,16 @@ namespace BillionWorlds.Core
 
         public static List<ImprovementTypeId> GetAllImprovementsAvailableForHex(PlayerBattleContext player, Battle battle, Hex hex, bool ignoreTechnology)
         {
-            throw new NotImplementedException();
+            var city = City.GetPlayerCityByHex(player, hex, battle);
+            var built = hex.BuiltImprovement;
+            if (city == null || city.MainHex == hex.Id || (built != ImprovementTypeId.None && built != ImprovementTypeId.Oil && built != ImprovementTypeId.Gold))
+            {
+                return new List<ImprovementTypeId>();
+            }
+            return Rules.Improvements
+                .Where(i => (i.Value.Terrains.Contains(hex.HexTypeId) || (built != ImprovementTypeId.None && i.Value.Resource == built))
+                    && (ignoreTechnology || Owns(player, i.Value.Technology)))
+                .Select(i => i.Key).ToList();
         }
 
         private static bool Owns(PlayerBattleContext player, TechnologyTypeId? technology)
