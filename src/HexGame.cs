@@ -204,7 +204,7 @@ public class HexGame : MonoBehaviour
             {
                 if (!string.IsNullOrEmpty(_gameParameters.MapSettings.MapName))
                 {
-                    _currentBattle = _battleBuilder.SinglePlayerBattleMultiAI(@"maps\" + _gameParameters.MapSettings.MapName, _gameParameters.OpponentsAI, _gameParameters.Turns, _gameParameters.GameType);
+                    _currentBattle = _battleBuilder.SinglePlayerBattleMultiAI(_gameParameters.MapSettings.MapName, _gameParameters.OpponentsAI, _gameParameters.Turns, _gameParameters.GameType);
                 }
                 else
                 {

@@ -55,39 +55,221 @@ namespace BillionWorlds.Core
             return unit;
         }
 
+        /// <summary>
+        /// Hexes the unit can reach this turn over land and ocean (to embark), not through other live units.
+        /// </summary>
         public List<Hex> GetValidUnitMoves(Unit unit)
         {
-            throw new NotImplementedException();
+            if (unit.FinishedMove || unit.IsDestroyed)
+            {
+                return new List<Hex>();
+            }
+            var start = Map.GetHex(unit.Location);
+            return Map.Reachable(start, hex => hex.HexTypeId != HexTypeId.Water && LiveUnit(hex) == null, Rules.Units[unit.UnitTypeId].Movement)
+                .Keys.Where(hex => hex != start).ToList();
         }
 
+        /// <summary>
+        /// Hexes within the unit's range that hold a live unit of another team.
+        /// </summary>
         public List<Hex> GetValidAttackLocations(Unit unit)
         {
-            throw new NotImplementedException();
+            if (unit.FinishedAttack || unit.IsDestroyed)
+            {
+                return new List<Hex>();
+            }
+            var team = GetPlayerContext(unit.OwningPlayer).TeamId;
+            return Map.HexesWithin(Map.GetHex(unit.Location), Rules.Units[unit.UnitTypeId].Range).Where(hex =>
+            {
+                var other = LiveUnit(hex);
+                return other != null && GetPlayerContext(other.OwningPlayer).TeamId != team;
+            }).ToList();
         }
 
+        /// <summary>
+        /// The defender always takes damage; it strikes back only if it survives and the attacker is within its range.
+        /// </summary>
         public AttackInfo GetAttackInfo(Unit attacker, Unit defender)
         {
-            throw new NotImplementedException();
+            var info = new AttackInfo { DamageToDefender = Damage(attacker, defender) };
+            if (defender.Health > info.DamageToDefender
+                && Map.Distance(Map.GetHex(attacker.Location), Map.GetHex(defender.Location)) <= Rules.Units[defender.UnitTypeId].Range)
+            {
+                info.DamageToAttacker = Damage(defender, attacker);
+            }
+            return info;
         }
 
+        /// <summary>
+        /// Attacks the hex if it holds an enemy in range, else moves there if the move is valid.
+        /// </summary>
         public void DoMove(Unit unit, Hex hex)
         {
-            throw new NotImplementedException();
+            if (!CanAct(unit.OwningPlayer))
+            {
+                return;
+            }
+            var from = Map.GetHex(unit.Location);
+            var move = new Move { PlayerId = unit.OwningPlayer, x = from.X, y = from.Y, tx = hex.X, ty = hex.Y };
+            if (GetValidAttackLocations(unit).Contains(hex))
+            {
+                var defender = LiveUnit(hex);
+                var info = GetAttackInfo(unit, defender);
+                Hurt(defender, info.DamageToDefender);
+                Hurt(unit, info.DamageToAttacker);
+                unit.HasAttacked = true;
+                move.MoveType = MoveType.Attack;
+                move.DefendingUnitInformation = Info(defender);
+            }
+            else if (GetValidUnitMoves(unit).Contains(hex))
+            {
+                from.CurrentUnit = null;
+                hex.CurrentUnit = unit.Id;
+                unit.Location = hex.Id;
+                unit.IsEmbarked = hex.HexTypeId < HexTypeId.Water;
+                unit.HasMoved = true;
+                DiscoverAround(unit.OwningPlayer, hex, Rules.DiscoveryRadius);
+                move.MoveType = MoveType.Move;
+            }
+            else
+            {
+                return;
+            }
+            move.UnitInformation = Info(unit);
+            RaiseMove(move);
         }
 
+        /// <summary>
+        /// The player's unit that has not moved or attacked takes the city site it stands on, free or of another team.
+        /// </summary>
         public void Capture(string playerId, string hexId)
         {
-            throw new NotImplementedException();
+            var player = GetPlayerContext(playerId);
+            var hex = Map.GetHex(hexId);
+            var unit = hex == null ? null : LiveUnit(hex);
+            City city;
+            bool established = AllEstablishedCities.TryGetValue(hexId ?? string.Empty, out city);
+            if (!CanAct(playerId) || unit == null || unit.OwningPlayer != playerId || unit.FinishedMove || !Map.Cities.Contains(hexId)
+                || (established && GetPlayerContext(city.OwnedByPlayer).TeamId == player.TeamId))
+            {
+                return;
+            }
+            if (established)
+            {
+                GetPlayerContext(city.OwnedByPlayer).Cities.Remove(hexId);
+                player.Cities[hexId] = city;
+                city.OwnedByPlayer = playerId;
+                city.IsCapital = false;
+                ClaimLand(city);
+            }
+            else
+            {
+                EstablishCity(player, hex, false);
+            }
+            unit.HasMoved = unit.HasAttacked = true;
+            player.VictoryPoints += Rules.CapturePoints;
+            RaiseMove(new Move { MoveType = MoveType.Capture, PlayerId = playerId, Hexid = hexId, UnitInformation = Info(unit) });
         }
 
+        /// <summary>
+        /// Buys a unit in one of the player's cities or town centers; free skips the cost, ignoreSupply the city's supply limit.
+        /// The unit acts from the player's next turn.
+        /// </summary>
         public void BuildUnit(UnitTypeId unitTypeId, string playerId, string hexId, bool free, bool ignoreSupply)
         {
-            throw new NotImplementedException();
+            var player = GetPlayerContext(playerId);
+            var hex = Map.GetHex(hexId);
+            if (!CanAct(playerId) || hex == null)
+            {
+                return;
+            }
+            City city;
+            bool inCity = player.Cities.TryGetValue(hexId, out city);
+            if (!inCity && hex.BuiltImprovement == ImprovementTypeId.TownCenter)
+            {
+                city = City.GetPlayerCityByHex(player, hex, this);
+            }
+            var type = Rules.Units[unitTypeId];
+            if (city == null || LiveUnit(hex) != null
+                || !Technology.GetAllUnitsAvailable(player, inCity ? UnitPurchaseType.City : UnitPurchaseType.Town).Contains(unitTypeId)
+                || (!free && player.Treasure < type.Cost)
+                || (!ignoreSupply && city.UnitsSuppliedByCity(this).Count >= city.CurrentUnitSupplyCapacity()))
+            {
+                return;
+            }
+            if (!free)
+            {
+                player.Treasure -= type.Cost;
+            }
+            var unit = new Unit
+            {
+                Id = "unit" + AllUnits.Count,
+                OwningPlayer = playerId,
+                UnitTypeId = unitTypeId,
+                Location = hexId,
+                Health = type.Health,
+                SupplyCity = city.MainHex,
+                HasMoved = true,
+                HasAttacked = true
+            };
+            AllUnits.Add(unit.Id, unit);
+            player.Units.Add(unit);
+            hex.CurrentUnit = unit.Id;
+            DiscoverAround(playerId, hex, Rules.DiscoveryRadius);
+            RaiseMove(new Move { MoveType = MoveType.Build, PlayerId = playerId, Hexid = hexId, UnitInformation = Info(unit) });
         }
 
+        /// <summary>
+        /// Ends the current player's turn and starts the next ones, playing computer players at once,
+        /// until a human player is current or the battle is over.
+        /// </summary>
         public void TurnComplete()
         {
-            throw new NotImplementedException();
+            while (string.IsNullOrEmpty(BattleWinner))
+            {
+                Raise(BattleEventType.TurnCompleted, new Move { PlayerId = CurrentPlayer });
+                var player = Players[(Players.IndexOf(GetPlayerContext(CurrentPlayer)) + 1) % Players.Count];
+                CurrentPlayer = player.OwningPlayerId;
+                CurrentTurnNumber++;
+                StartTurn(player);
+                if (!player.IsComputer)
+                {
+                    break;
+                }
+            }
+        }
+
+        private void StartTurn(PlayerBattleContext player)
+        {
+            foreach (var unit in player.Units)
+            {
+                unit.HasMoved = unit.HasAttacked = false;
+            }
+            player.Treasure += player.TotalIncome(this);
+        }
+
+        internal Unit LiveUnit(Hex hex)
+        {
+            var unit = GetUnit(hex.CurrentUnit);
+            return unit == null || unit.IsDestroyed ? null : unit;
+        }
+
+        private int Damage(Unit attacker, Unit defender)
+        {
+            double attack = Rules.Units[attacker.UnitTypeId].Attack;
+            return Math.Max(1, (int)Math.Round(attack * attack / (Rules.Units[defender.UnitTypeId].Defence * DefensiveMultiplier(defender))));
+        }
+
+        /// <summary>
+        /// A killed unit leaves its player's units but stays on its hex until another unit enters.
+        /// </summary>
+        private void Hurt(Unit unit, int damage)
+        {
+            unit.Health = Math.Max(0, unit.Health - damage);
+            if (unit.IsDestroyed)
+            {
+                GetPlayerContext(unit.OwningPlayer).Units.Remove(unit);
+            }
         }
 
         /// <summary>

@@ -35,6 +35,13 @@ namespace BillionWorlds.Core
         public const int ImprovementPoints = 1;
         public const int TechnologyPoints = 3;
 
+        /// <summary>
+        /// Width and height by MapSize; noise frequency, octave count and persistence by MapType.
+        /// </summary>
+        public static readonly int[,] MapSizes = { { 20, 14 }, { 30, 20 }, { 40, 28 }, { 60, 40 } };
+        public static readonly double[,] MapShapes = { { 0.03, 6, 0.5 }, { 0.06, 6, 0.5 }, { 0.1, 8, 0.6 }, { 0.015, 4, 0.4 } };
+        public const double MapLacunarity = 2.0;
+
         public static readonly Dictionary<UnitTypeId, UnitType> Units = new Dictionary<UnitTypeId, UnitType>
         {
             { UnitTypeId.Warrior, new UnitType { Cost = 10, Attack = 4, Defence = 3, Movement = 2, Range = 1, Health = 10, PurchaseType = UnitPurchaseType.Town } },

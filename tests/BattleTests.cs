@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BillionWorlds.Core;
+using Xunit;
+
+public class BattleTests
+{
+    private static Battle Start(Battle battle)
+    {
+        foreach (var player in battle.Players)
+        {
+            MapBuilder.RandomStartingCityForPlayer(player, battle);
+        }
+        return battle;
+    }
+
+    private static Battle TestMap(int opponents, BattleType type = BattleType.Score)
+    {
+        return Start(new BattleBuilder(Path.Combine(AppContext.BaseDirectory, "Maps")).SinglePlayerBattleMultiAI("tinytestmap.map", opponents, 40, type));
+    }
+
+    private static List<BattleEventArgs> Record(Battle battle)
+    {
+        var events = new List<BattleEventArgs>();
+        battle.EventHandlers += (sender, args) => events.Add(args);
+        return events;
+    }
+
+    private static Unit Put(Battle battle, int player, int x, int y)
+    {
+        var hex = battle.Map.GetHex(x, y);
+        var unit = new Unit { Id = "t" + battle.AllUnits.Count, OwningPlayer = battle.Players[player].OwningPlayerId, UnitTypeId = UnitTypeId.Warrior, Location = hex.Id, Health = 10 };
+        battle.AllUnits.Add(unit.Id, unit);
+        battle.Players[player].Units.Add(unit);
+        hex.CurrentUnit = unit.Id;
+        return unit;
+    }
+
+    [Fact]
+    public void GeneratedAndFileBattlesStartWithACapitalForEveryPlayer()
+    {
+        var generated = Start(new BattleBuilder("Maps").SinglePlayerBattleMultiAI(MapSize.Tiny, 3, MapType.Continents, CityType.Normal, MapClimate.Temperate, MapResources.Normal, 40, BattleType.Score));
+        foreach (var battle in new[] { generated, TestMap(3) })
+        {
+            Assert.Equal(4, battle.TotalPlayers);
+            Assert.All(battle.Players, p => Assert.True(p.Cities.Values.Single().IsCapital));
+            Assert.Equal(4, battle.Players.Select(p => p.RulerOfKingdom).Distinct().Count());
+            Assert.Equal(battle.Players[0].OwningPlayerId, battle.OriginalCurrentPlayer);
+            Assert.Equal(new[] { false, true, true, true }, battle.Players.Select(p => p.IsComputer));
+        }
+    }
+
+    [Fact]
+    public void BoughtUnitMovesNextTurnOnlyToListedHexes()
+    {
+        var battle = TestMap(0);
+        var player = battle.Players[0];
+        var capital = battle.Map.GetHex(player.Cities.Keys.Single());
+        battle.BuildUnit(UnitTypeId.Warrior, player.OwningPlayerId, capital.Id, false, false);
+        var unit = player.Units.Single();
+        Assert.Equal(Rules.StartingTreasure - Rules.Units[UnitTypeId.Warrior].Cost, player.Treasure);
+        Assert.Empty(battle.GetValidUnitMoves(unit));
+
+        battle.TurnComplete();
+        var moves = battle.GetValidUnitMoves(unit);
+        Assert.All(moves, h => Assert.True(h.HexTypeId != HexTypeId.Water && battle.Map.Distance(capital, h) <= 2));
+        var events = Record(battle);
+        battle.DoMove(unit, battle.Map.AllHexes.First(h => h != capital && !moves.Contains(h)));
+        var ocean = moves.First(h => h.HexTypeId == HexTypeId.Ocean);
+        battle.DoMove(unit, ocean);
+
+        var move = Assert.Single(events).Move;
+        Assert.Equal(new[] { capital.X, capital.Y, ocean.X, ocean.Y }, new[] { move.x, move.y, move.tx, move.ty });
+        Assert.True(move.UnitInformation.IsEmbarked);
+        Assert.Equal(unit.Id, ocean.CurrentUnit);
+        Assert.Empty(battle.GetValidUnitMoves(unit));
+    }
+
+    [Fact]
+    public void AttackAppliesAttackInfoAndAKilledUnitStaysUntilEntered()
+    {
+        var battle = TestMap(1);
+        var attacker = Put(battle, 0, 3, 3);
+        var defender = Put(battle, 1, 4, 3);
+        var info = battle.GetAttackInfo(attacker, defender);
+        var events = Record(battle);
+        battle.DoMove(attacker, battle.Map.GetHex(4, 3));
+        var move = Assert.Single(events).Move;
+        Assert.Equal(new[] { 10 - info.DamageToAttacker, 10 - info.DamageToDefender }, new[] { attacker.Health, defender.Health });
+        Assert.Equal(new[] { attacker.Health, defender.Health }, new[] { move.UnitInformation.Health, move.DefendingUnitInformation.Health });
+        Assert.True(info.DamageToAttacker > 0);
+        Assert.Empty(battle.GetValidAttackLocations(attacker));
+
+        var second = Put(battle, 0, 4, 4);
+        Assert.Equal(0, battle.GetAttackInfo(second, defender).DamageToAttacker);
+        battle.DoMove(second, battle.Map.GetHex(4, 3));
+        Assert.DoesNotContain(defender, battle.Players[1].Units);
+        Assert.Equal(defender.Id, battle.Map.GetHex(4, 3).CurrentUnit);
+        Assert.Contains(battle.Map.GetHex(4, 3), battle.GetValidUnitMoves(Put(battle, 0, 3, 2)));
+    }
+
+    [Fact]
+    public void CaptureTurnsAFreeSiteIntoThePlayersCity()
+    {
+        var battle = TestMap(0);
+        var player = battle.Players[0];
+        var site = battle.Map.GetHex(battle.Map.Cities.First(id => !player.Cities.ContainsKey(id)));
+        var unit = Put(battle, 0, site.X, site.Y);
+        unit.HasMoved = true;
+        battle.Capture(player.OwningPlayerId, site.Id);
+        Assert.False(player.Cities.ContainsKey(site.Id));
+
+        unit.HasMoved = false;
+        var events = Record(battle);
+        battle.Capture(player.OwningPlayerId, site.Id);
+        Assert.Equal(player.OwningPlayerId, battle.AllEstablishedCities[site.Id].OwnedByPlayer);
+        Assert.Equal(Rules.CapturePoints, player.VictoryPoints);
+        Assert.Equal(site.Id, Assert.Single(events).Move.Hexid);
+        Assert.True(unit.FinishedMove);
+    }
+
+    [Fact]
+    public void PurchaseWithoutTreasureOrActOutOfTurnChangesNothing()
+    {
+        var battle = TestMap(1);
+        var player = battle.Players[0];
+        var enemy = battle.Players[1];
+        player.Treasure = 5;
+        var enemyUnit = Put(battle, 1, 3, 3);
+        var events = Record(battle);
+        battle.BuildUnit(UnitTypeId.Warrior, player.OwningPlayerId, player.Cities.Keys.Single(), false, false);
+        battle.BuildUnit(UnitTypeId.Warrior, enemy.OwningPlayerId, enemy.Cities.Keys.Single(), false, false);
+        battle.DoMove(enemyUnit, battle.Map.GetHex(4, 3));
+        Assert.Empty(events);
+        Assert.Empty(player.Units);
+        Assert.Equal(new[] { 5, Rules.StartingTreasure }, new[] { player.Treasure, enemy.Treasure });
+        Assert.Equal("3_3", enemyUnit.Location);
+    }
+}
