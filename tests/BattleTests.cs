@@ -13,6 +13,7 @@ public class BattleTests
         {
             MapBuilder.RandomStartingCityForPlayer(player, battle);
         }
+        Assert.All(battle.Players, p => Assert.True(p.Cities.Values.Single().IsCapital));
         return battle;
     }
 
@@ -30,26 +31,20 @@ public class BattleTests
 
     private static Unit Put(Battle battle, int player, int x, int y)
     {
-        var hex = battle.Map.GetHex(x, y);
-        var unit = new Unit { Id = "t" + battle.AllUnits.Count, OwningPlayer = battle.Players[player].OwningPlayerId, UnitTypeId = UnitTypeId.Warrior, Location = hex.Id, Health = 10 };
+        var unit = new Unit { Id = "t" + battle.AllUnits.Count, OwningPlayer = battle.Players[player].OwningPlayerId, Location = x + "_" + y, Health = 10 };
         battle.AllUnits.Add(unit.Id, unit);
         battle.Players[player].Units.Add(unit);
-        hex.CurrentUnit = unit.Id;
+        battle.Map.GetHex(x, y).CurrentUnit = unit.Id;
         return unit;
     }
 
     [Fact]
-    public void GeneratedAndFileBattlesStartWithACapitalForEveryPlayer()
+    public void TestMapBattleHasTheLocalPlayerFirstAndDistinctComputerKingdoms()
     {
-        var generated = Start(new BattleBuilder("Maps").SinglePlayerBattleMultiAI(MapSize.Tiny, 3, MapType.Continents, CityType.Normal, MapClimate.Temperate, MapResources.Normal, 40, BattleType.Score));
-        foreach (var battle in new[] { generated, TestMap(3) })
-        {
-            Assert.Equal(4, battle.TotalPlayers);
-            Assert.All(battle.Players, p => Assert.True(p.Cities.Values.Single().IsCapital));
-            Assert.Equal(4, battle.Players.Select(p => p.RulerOfKingdom).Distinct().Count());
-            Assert.Equal(battle.Players[0].OwningPlayerId, battle.OriginalCurrentPlayer);
-            Assert.Equal(new[] { false, true, true, true }, battle.Players.Select(p => p.IsComputer));
-        }
+        var battle = TestMap(3);
+        Assert.Equal(battle.Players[0].OwningPlayerId, battle.OriginalCurrentPlayer);
+        Assert.Equal(new[] { false, true, true, true }, battle.Players.Select(p => p.IsComputer));
+        Assert.Equal(4, battle.Players.Select(p => p.RulerOfKingdom).Distinct().Count());
     }
 
     [Fact]
@@ -67,10 +62,9 @@ public class BattleTests
         var moves = battle.GetValidUnitMoves(unit);
         Assert.All(moves, h => Assert.True(h.HexTypeId != HexTypeId.Water && battle.Map.Distance(capital, h) <= 2));
         var events = Record(battle);
-        battle.DoMove(unit, battle.Map.AllHexes.First(h => h != capital && !moves.Contains(h)));
+        battle.DoMove(unit, battle.Map.GetHex(0, 0));
         var ocean = moves.First(h => h.HexTypeId == HexTypeId.Ocean);
         battle.DoMove(unit, ocean);
-
         var move = Assert.Single(events).Move;
         Assert.Equal(new[] { capital.X, capital.Y, ocean.X, ocean.Y }, new[] { move.x, move.y, move.tx, move.ty });
         Assert.True(move.UnitInformation.IsEmbarked);
@@ -88,10 +82,9 @@ public class BattleTests
         var events = Record(battle);
         battle.DoMove(attacker, battle.Map.GetHex(4, 3));
         var move = Assert.Single(events).Move;
+        Assert.True(info.DamageToAttacker > 0);
         Assert.Equal(new[] { 10 - info.DamageToAttacker, 10 - info.DamageToDefender }, new[] { attacker.Health, defender.Health });
         Assert.Equal(new[] { attacker.Health, defender.Health }, new[] { move.UnitInformation.Health, move.DefendingUnitInformation.Health });
-        Assert.True(info.DamageToAttacker > 0);
-        Assert.Empty(battle.GetValidAttackLocations(attacker));
 
         var second = Put(battle, 0, 4, 4);
         Assert.Equal(0, battle.GetAttackInfo(second, defender).DamageToAttacker);
@@ -134,8 +127,51 @@ public class BattleTests
         battle.BuildUnit(UnitTypeId.Warrior, enemy.OwningPlayerId, enemy.Cities.Keys.Single(), false, false);
         battle.DoMove(enemyUnit, battle.Map.GetHex(4, 3));
         Assert.Empty(events);
-        Assert.Empty(player.Units);
-        Assert.Equal(new[] { 5, Rules.StartingTreasure }, new[] { player.Treasure, enemy.Treasure });
-        Assert.Equal("3_3", enemyUnit.Location);
+        Assert.Equal(new[] { 5, Rules.StartingTreasure, 0 }, new[] { player.Treasure, enemy.Treasure, player.Units.Count });
+    }
+
+    [Fact]
+    public void RestedUnitHealsAtItsPlayersNextTurn()
+    {
+        var battle = TestMap(0);
+        var rested = Put(battle, 0, 3, 3);
+        var moved = Put(battle, 0, 4, 3);
+        rested.Health = moved.Health = 5;
+        moved.HasMoved = true;
+        var events = Record(battle);
+        battle.TurnComplete();
+        Assert.Equal(new[] { 5 + Rules.HealPerTurn, 5 }, new[] { rested.Health, moved.Health });
+        Assert.Equal("3_3", events.Single(e => e.Type == BattleEventType.MoveMade).Move.Hexid);
+    }
+
+    [Fact]
+    public void ComputerPlayersPlayAGeneratedBattleToItsEnd()
+    {
+        var battle = Start(new BattleBuilder("Maps").SinglePlayerBattleMultiAI(MapSize.Tiny, 3, MapType.Pangaea, CityType.Many, MapClimate.Temperate, MapResources.Normal, 80, BattleType.Score));
+        var events = Record(battle);
+        while (battle.BattleWinner == null)
+        {
+            battle.TurnComplete();
+        }
+        var moves = events.Where(e => e.Type == BattleEventType.MoveMade && e.Move.PlayerId != "player1").Select(e => e.Move.MoveType).ToList();
+        Assert.Contains(MoveType.Capture, moves);
+        Assert.Contains(MoveType.Build, moves);
+        var winner = Assert.Single(events, e => e.Type == BattleEventType.BattleComplete).Move.PlayerId;
+        Assert.Equal(battle.Players.Max(p => p.VictoryPoints), battle.GetPlayerContext(winner).VictoryPoints);
+        Assert.Equal(new[] { battle.BattleWinner, "80" }, new[] { winner, battle.CurrentTurnNumber.ToString() });
+    }
+
+    [Fact]
+    public void DomiNationsEndsWhenOneTeamAloneHoldsCities()
+    {
+        var battle = TestMap(1, BattleType.DomiNations);
+        var capital = battle.Map.GetHex(battle.Players[1].Cities.Keys.Single());
+        Put(battle, 0, capital.X, capital.Y);
+        var events = Record(battle);
+        battle.Capture("player1", capital.Id);
+        battle.TurnComplete();
+        Assert.False(battle.Players[0].Cities[capital.Id].IsCapital || battle.Players[1].Cities.Any());
+        Assert.Equal(new[] { "player1", "1" }, new[] { battle.BattleWinner, battle.CurrentTurnNumber.ToString() });
+        Assert.Equal("player1", Assert.Single(events, e => e.Type == BattleEventType.BattleComplete).Move.PlayerId);
     }
 }

@@ -147,14 +147,12 @@ namespace BillionWorlds.Core
             var player = GetPlayerContext(playerId);
             var hex = Map.GetHex(hexId);
             var unit = hex == null ? null : LiveUnit(hex);
-            City city;
-            bool established = AllEstablishedCities.TryGetValue(hexId ?? string.Empty, out city);
-            if (!CanAct(playerId) || unit == null || unit.OwningPlayer != playerId || unit.FinishedMove || !Map.Cities.Contains(hexId)
-                || (established && GetPlayerContext(city.OwnedByPlayer).TeamId == player.TeamId))
+            if (!CanAct(playerId) || unit == null || unit.OwningPlayer != playerId || unit.FinishedMove || !Map.Cities.Contains(hexId) || TeamHolds(player, hexId))
             {
                 return;
             }
-            if (established)
+            City city;
+            if (AllEstablishedCities.TryGetValue(hexId, out city))
             {
                 GetPlayerContext(city.OwnedByPlayer).Cities.Remove(hexId);
                 player.Cities[hexId] = city;
@@ -169,6 +167,10 @@ namespace BillionWorlds.Core
             unit.HasMoved = unit.HasAttacked = true;
             player.VictoryPoints += Rules.CapturePoints;
             RaiseMove(new Move { MoveType = MoveType.Capture, PlayerId = playerId, Hexid = hexId, UnitInformation = Info(unit) });
+            if (BattleType == BattleType.DomiNations && AllEstablishedCities.Keys.All(id => TeamHolds(player, id)))
+            {
+                End(playerId);
+            }
         }
 
         /// <summary>
@@ -225,27 +227,59 @@ namespace BillionWorlds.Core
         /// </summary>
         public void TurnComplete()
         {
+            var heals = new List<KeyValuePair<Unit, string>>();
             while (string.IsNullOrEmpty(BattleWinner))
             {
                 Raise(BattleEventType.TurnCompleted, new Move { PlayerId = CurrentPlayer });
+                if (CurrentTurnNumber >= TotalBattleTurns)
+                {
+                    End(Players.OrderByDescending(p => p.VictoryPoints).First().OwningPlayerId);
+                    break;
+                }
                 var player = Players[(Players.IndexOf(GetPlayerContext(CurrentPlayer)) + 1) % Players.Count];
                 CurrentPlayer = player.OwningPlayerId;
                 CurrentTurnNumber++;
-                StartTurn(player);
+                StartTurn(player, heals);
                 if (!player.IsComputer)
                 {
                     break;
                 }
+                PlayComputerTurn(player);
+            }
+            foreach (var heal in heals.Where(h => !h.Key.IsDestroyed && h.Key.Location == h.Value))
+            {
+                RaiseMove(new Move { MoveType = MoveType.Heal, PlayerId = heal.Key.OwningPlayer, Hexid = heal.Value, UnitInformation = Info(heal.Key) });
             }
         }
 
-        private void StartTurn(PlayerBattleContext player)
+        /// <summary>
+        /// Units that rested through their player's last turn heal; every unit may act again; income comes in.
+        /// </summary>
+        private void StartTurn(PlayerBattleContext player, List<KeyValuePair<Unit, string>> heals)
         {
             foreach (var unit in player.Units)
             {
+                int health = Rules.Units[unit.UnitTypeId].Health;
+                if (!unit.HasMoved && !unit.HasAttacked && unit.Health < health)
+                {
+                    unit.Health = Math.Min(health, unit.Health + Rules.HealPerTurn);
+                    heals.Add(new KeyValuePair<Unit, string>(unit, unit.Location));
+                }
                 unit.HasMoved = unit.HasAttacked = false;
             }
             player.Treasure += player.TotalIncome(this);
+        }
+
+        private void End(string winner)
+        {
+            BattleWinner = winner;
+            Raise(BattleEventType.BattleComplete, new Move { PlayerId = winner });
+        }
+
+        private bool TeamHolds(PlayerBattleContext player, string hexId)
+        {
+            City city;
+            return AllEstablishedCities.TryGetValue(hexId, out city) && GetPlayerContext(city.OwnedByPlayer).TeamId == player.TeamId;
         }
 
         internal Unit LiveUnit(Hex hex)
