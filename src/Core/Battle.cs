@@ -288,6 +288,9 @@ namespace BillionWorlds.Core
             return unit == null || unit.IsDestroyed ? null : unit;
         }
 
+        /// <summary>
+        /// The one attack formula: attack squared over the defender's defence times its defensive multiplier, at least 1.
+        /// </summary>
         private int Damage(Unit attacker, Unit defender)
         {
             double attack = Rules.Units[attacker.UnitTypeId].Attack;
