@@ -8,10 +8,12 @@ namespace BillionWorlds.Core
     {
         private const int FixedSeed = 1, MinCitySites = 4, CitySpacing = 3;
         // Bands are ranks (0..1) among the map's hexes, so every map has water and land however smooth its noise.
-        // Elevation: DeepOcean, Ocean, Water, flat land (Grass until moisture decides), Hills, Mountain.
-        private static readonly double[] _elevationBands = { 0.25, 0.4, 0.45, 0.85, 0.95 };
-        private static readonly HexTypeId[] _elevationTypes = { HexTypeId.DeepOcean, HexTypeId.Ocean, HexTypeId.Water, HexTypeId.Grass, HexTypeId.Hills, HexTypeId.Mountain };
-        // Moisture of flat land, shifted by MapClimate (Temperate, Fertile, Arid).
+        // Elevation: DeepOcean, Ocean, flat land (Grass until moisture decides), Hills, Mountain.
+        private static readonly double[] _elevationBands = { 0.25, 0.45, 0.85, 0.95 };
+        private static readonly HexTypeId[] _elevationTypes = { HexTypeId.DeepOcean, HexTypeId.Ocean, HexTypeId.Grass, HexTypeId.Hills, HexTypeId.Mountain };
+        // The wettest flat land is lakes (Water), whatever the climate, so land still meets the ocean.
+        private const double LakeRank = 0.95;
+        // Moisture of the other flat land, shifted by MapClimate (Temperate, Fertile, Arid).
         private static readonly double[] _moistureBands = { 0.2, 0.45, 0.75 };
         private static readonly HexTypeId[] _moistureTypes = { HexTypeId.Desert, HexTypeId.Plains, HexTypeId.Grass, HexTypeId.Forest };
         private static readonly double[] _climateShifts = { 0, 0.15, -0.15 };
@@ -38,7 +40,7 @@ namespace BillionWorlds.Core
             var moisture = Ranks(flat, new PerlinNoise(isPerlinSeeded ? _random.Next() : FixedSeed + 1, perlinFrequency, perlinOctaveCount, lacunarity, persistence));
             foreach (var hex in flat)
             {
-                hex.HexTypeId = _moistureTypes[Band(moisture[hex] + _climateShifts[(int)mapClimate], _moistureBands)];
+                hex.HexTypeId = moisture[hex] >= LakeRank ? HexTypeId.Water : _moistureTypes[Band(moisture[hex] + _climateShifts[(int)mapClimate], _moistureBands)];
             }
 
             var land = map.AllHexes.Where(hex => hex.IsLand && hex.HexTypeId != HexTypeId.Mountain).OrderBy(hex => random.Next()).ToList();
