@@ -1,0 +1,26 @@
+using System;
+
+namespace BillionWorlds.Core.Client
+{
+    public enum MacroEventType { PlayerLogin, PlayerRegister, GetFriends, AddFriend, GetPlayerBattles }
+
+    public enum GameEventType { BattleCreated, PlayerJoinedBattle }
+
+    public class MacroEventArgs : EventArgs
+    {
+        public MacroEventType Type { get; set; }
+        public bool Success { get; set; }
+    }
+
+    public class BattleIdData
+    {
+        public string BattleId { get; set; }
+    }
+
+    public class GameEventArgs : EventArgs
+    {
+        public GameEventType Type { get; set; }
+        public BattleIdData BattleCreatedData { get; set; }
+        public BattleIdData JoinedBattleData { get; set; }
+    }
+}
