@@ -68,9 +68,7 @@ namespace BillionWorlds.Server
 
         internal Battle GetBattle(string battleId)
         {
-            Battle battle;
-            _battles.TryGetValue(battleId, out battle);
-            return battle;
+            return _battles.ContainsKey(battleId) ? _battles[battleId] : null;
         }
 
         /// <summary>
@@ -132,9 +130,7 @@ namespace BillionWorlds.Server
 
         private Account Find(string login)
         {
-            Account account;
-            _accounts.TryGetValue(login ?? string.Empty, out account);
-            return account;
+            return login != null && _accounts.ContainsKey(login) ? _accounts[login] : null;
         }
 
         private Account Check(string login, string cookie)

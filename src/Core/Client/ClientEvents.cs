@@ -1,12 +1,10 @@
-using System;
-
 namespace BillionWorlds.Core.Client
 {
     public enum MacroEventType { PlayerLogin, PlayerRegister, GetFriends, AddFriend, GetPlayerBattles }
 
     public enum GameEventType { BattleCreated, PlayerJoinedBattle }
 
-    public class MacroEventArgs : EventArgs
+    public class MacroEventArgs
     {
         public MacroEventType Type { get; set; }
         public bool Success { get; set; }
@@ -17,7 +15,7 @@ namespace BillionWorlds.Core.Client
         public string BattleId { get; set; }
     }
 
-    public class GameEventArgs : EventArgs
+    public class GameEventArgs
     {
         public GameEventType Type { get; set; }
         public BattleIdData BattleCreatedData { get; set; }
