@@ -72,7 +72,7 @@ namespace BillionWorlds.Server
         }
 
         /// <summary>
-        /// The creator takes the first seat; the others are open to players joining by the battle's id.
+        /// The creator takes the first seat; the others, at least one, are open to players joining by the battle's id.
         /// </summary>
         internal string CreateBattle(string login, string cookie, int turns, int players, BattleType battleType, KingdomTypeId kingdom, Dictionary<string, string> teams, MapSettings settings)
         {
@@ -81,7 +81,7 @@ namespace BillionWorlds.Server
             {
                 return null;
             }
-            var battle = new BattleBuilder("Maps/").SinglePlayerBattleMultiAI(settings.MapSize, players - 1, settings.MapType, settings.CityType, settings.MapClimate, settings.MapResources, turns, battleType);
+            var battle = new BattleBuilder("Maps/").SinglePlayerBattleMultiAI(settings.MapSize, Math.Max(players, 2) - 1, settings.MapType, settings.CityType, settings.MapClimate, settings.MapResources, turns, battleType);
             foreach (var seat in battle.Players.Skip(1))
             {
                 seat.OwningPlayerId = Guid.NewGuid().ToString();
