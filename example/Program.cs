@@ -1,0 +1,21 @@
+using System;
+
+/// <summary>
+/// Reads one command a line on standard input and prints what a user would see (see README).
+/// </summary>
+public static class Program
+{
+    public static void Main()
+    {
+        var host = new Host();
+        string line;
+        while (!host.Stopped && (line = Console.ReadLine()) != null)
+        {
+            var text = host.Run(line);
+            if (text.Length > 0)
+            {
+                Console.WriteLine(text);
+            }
+        }
+    }
+}
