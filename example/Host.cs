@@ -183,6 +183,12 @@ public class Host
             child.transform.parent = behaviour.transform;
             child.SetActive(!field.Name.StartsWith("Panel") || field.Name == "PanelMainMenu" || field.Name == "PanelDefault");
             field.SetValue(behaviour, type == typeof(GameObject) ? child : typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(type).Invoke(child, null));
+            if (field.Name == "LoginFailed")
+            {
+                // The scene file's label, shown by the script on a failed login.
+                child.GetComponent<Text>().text = "Login failed";
+                child.SetActive(false);
+            }
             if (field.Name == "PanelEndGame")
             {
                 Fill(child.AddComponent<EndGameInfo>());
@@ -208,13 +214,13 @@ public class Host
         var objects = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).ToList();
         var children = objects.ToLookup(g => g.transform.parent);
         var shown = objects.Where(g => g.activeInHierarchy && Root(g).name != "HexMap").ToList();
-        var s = new StringBuilder("scene: " + Engine.SceneName);
+        var s = new StringBuilder("scene: " + Engine.SceneName + (GameManager.DebugMode ? " (debug mode)" : string.Empty));
         s.Append("\npanels: " + string.Join(" ", shown.Where(g => g.name.StartsWith("Panel")).Select(g => g.name)));
         s.Append("\nbuttons: " + string.Join(" ", shown.Where(g => g.name.StartsWith("Button")).Select(g => g.name + (g.GetComponent<Button>()?.interactable == false ? " (off)" : string.Empty))));
         foreach (var g in shown)
         {
             var text = g.GetComponent<Text>()?.text;
-            s.Append(string.IsNullOrEmpty(text) ? string.Empty : "\n" + g.name + ": " + text.Trim().Replace("\n", " / "));
+            s.Append(string.IsNullOrEmpty(text) ? string.Empty : "\n" + g.name + ": " + string.Join(" / ", text.Trim().Split('\n').Select(l => l.Trim())));
         }
         var camera = Object.FindObjectsOfType<Camera>().FirstOrDefault();
         s.Append(camera == null ? string.Empty : string.Format("\ncamera: x {0:0.##} y {1:0.##} size {2:0.##}", camera.transform.position.x, camera.transform.position.y, camera.orthographicSize));

@@ -7,6 +7,9 @@ public static class Program
 {
     public static void Main()
     {
+        // As in the engine, what the scripts write to the console goes to the log, here standard error.
+        var output = Console.Out;
+        Console.SetOut(Console.Error);
         var host = new Host();
         string line;
         while (!host.Stopped && (line = Console.ReadLine()) != null)
@@ -14,7 +17,7 @@ public static class Program
             var text = host.Run(line);
             if (text.Length > 0)
             {
-                Console.WriteLine(text);
+                output.WriteLine(text);
             }
         }
     }
