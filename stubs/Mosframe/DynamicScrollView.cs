@@ -1,5 +1,5 @@
-// Stand-in for the Mosframe scroll view library, which is not rebuilt: a plain stand-in with only the
-// members the project calls. No scrolling: every item is made.
+// Stand-in for the Mosframe scroll view library (not rebuilt), with only the members the project
+// calls. No scrolling: every item is made.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine, which is not rebuilt: a plain stand-in with only the members the
-// project calls. Engine is the host's side: it registers the scene builders and runs the frames.
+// Stand-in for the Unity engine (not rebuilt), with only the members the project calls: the frame
+// loop and the scene loads. Engine is the host's side: it registers the scene builders and runs frames.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,33 +36,25 @@ namespace UnityEngine
             var fresh = all.Where(b => b.gameObject.activeInHierarchy && _started.Add(b)).ToList();
             Call(fresh, "Awake");
             Call(fresh, "Start");
-            Call(all.Where(_started.Contains).ToList(), "Update");
+            Call(all.Where(_started.Contains), "Update");
             Time.realtimeSinceStartup += 0.1f;
             Input.EndFrame();
             foreach (var obj in ToDestroy.Where(o => o != null).ToList())
             {
-                var component = obj as Component;
-                if (component == null)
-                {
-                    ((GameObject)obj).Kill();
-                }
-                else
-                {
-                    component.gameObject._components.Remove(component);
-                    component._destroyed = true;
-                }
+                (obj as GameObject)?.Kill();
+                (obj as Component)?.gameObject._components.Remove((Component)obj);
+                obj._destroyed = true;
             }
             ToDestroy.Clear();
             var scene = PendingScene;
-            if (scene < 0)
-            {
-                return false;
-            }
             PendingScene = -1;
-            GameObject.All.Where(g => g.transform.parent == null && !g._kept).ToList().ForEach(g => g.Kill());
-            SceneName = SceneNames[scene];
-            _builders[scene]();
-            return true;
+            if (scene >= 0)
+            {
+                GameObject.All.Where(g => g.transform.parent == null && !g._kept).ToList().ForEach(g => g.Kill());
+                SceneName = SceneNames[scene];
+                _builders[scene]();
+            }
+            return scene >= 0;
         }
 
         /// <summary>
@@ -74,17 +66,14 @@ namespace UnityEngine
             SceneNames.Clear();
             _builders.Clear();
             _started.Clear();
-            ToDestroy.Clear();
-            PendingScene = -1;
             PlayerPrefs.Values.Clear();
             Time.realtimeSinceStartup = 0;
             Application.HasQuit = Input.ButtonHeld = false;
-            Input.EndFrame();
         }
 
-        private static void Call(List<MonoBehaviour> behaviours, string method)
+        private static void Call(IEnumerable<MonoBehaviour> behaviours, string method)
         {
-            foreach (var behaviour in behaviours.Where(b => b != null && b.gameObject.activeInHierarchy))
+            foreach (var behaviour in behaviours.ToList().Where(b => b != null && b.gameObject.activeInHierarchy))
             {
                 try
                 {
@@ -105,7 +94,7 @@ namespace UnityEngine.SceneManagement
     public enum LoadSceneMode { Single, Additive }
 
     /// <summary>
-    /// A load takes effect at the end of the frame: every object not kept by DontDestroyOnLoad is
+    /// A load takes effect at the end of the frame: the objects not kept by DontDestroyOnLoad are
     /// destroyed, then the host's builder of the scene runs. Every load is Single, as the callers'.
     /// </summary>
     public static class SceneManager

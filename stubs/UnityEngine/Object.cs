@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine, which is not rebuilt: a plain stand-in with only the members the
-// project calls. Objects, components and their hierarchy (world positions only).
+// Stand-in for the Unity engine (not rebuilt), with only the members the project calls: objects,
+// components and their hierarchy (world positions only).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,19 +17,17 @@ namespace UnityEngine
         /// Takes effect at the end of the frame.
         /// </summary>
         public static void Destroy(Object obj) => Engine.ToDestroy.Add(obj);
-
         public static void DontDestroyOnLoad(Object target) => Owner(target)._kept = true;
-
         public static T[] FindObjectsOfType<T>() where T : Object => GameObject.All.SelectMany(g => g._components).OfType<T>().ToArray();
 
         /// <summary>
-        /// Clones the object's GameObject with its children and components (fields copied as they are).
+        /// Clones the GameObject with its children and components, fields copied as they are.
         /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            var map = new Dictionary<Object, Object>();
-            Owner(original).Clone(map);
-            return (T)map[original];
+            var clones = new Dictionary<Object, Object>();
+            Owner(original).Clone(clones);
+            return (T)clones[original];
         }
 
         public static bool operator ==(Object a, Object b) => Dead(a) ? Dead(b) : ReferenceEquals(a, b);
@@ -59,11 +57,8 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value) => activeSelf = value;
-
         public T AddComponent<T>() where T : Component => (T)Add(Activator.CreateInstance<T>());
-
         public T GetComponent<T>() => _components.OfType<T>().FirstOrDefault();
-
         public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T));
 
         public Component GetComponentInChildren(Type type) => _components.FirstOrDefault(type.IsInstanceOfType)
@@ -76,25 +71,19 @@ namespace UnityEngine
             return component;
         }
 
-        internal GameObject Clone(Dictionary<Object, Object> map)
+        internal GameObject Clone(Dictionary<Object, Object> clones)
         {
             var clone = new GameObject(name) { activeSelf = activeSelf };
             clone.transform.position = transform.position;
-            map[this] = clone;
-            map[transform] = clone.transform;
-            foreach (var component in _components.Skip(1))
-            {
-                map[component] = clone.Add(component.Copy());
-            }
-            foreach (var child in transform._children)
-            {
-                child.gameObject.Clone(map).transform.parent = clone.transform;
-            }
+            clones[this] = clone;
+            clones[transform] = clone.transform;
+            _components.Skip(1).ToList().ForEach(c => clones[c] = clone.Add(c.Copy()));
+            transform._children.ForEach(c => c.gameObject.Clone(clones).transform.parent = clone.transform);
             return clone;
         }
 
         /// <summary>
-        /// Destroys the object with its children and components now.
+        /// Destroys the object, its children and its components at once.
         /// </summary>
         internal void Kill()
         {
@@ -124,7 +113,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Awake, Start and Update are found by reflection and called by the frame loop (Engine.Frame).
+    /// Its Awake, Start and Update are found by reflection and called by the frame loop (Engine.Frame).
     /// </summary>
     public class MonoBehaviour : Component
     {

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's UI, which is not rebuilt: a plain stand-in with only the members
-// the project calls. No drawing: the host reads the values.
+// Stand-in for the Unity engine's UI (not rebuilt), with only the members the project calls.
+// Nothing is drawn: the host reads the values.
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
@@ -7,7 +7,7 @@ namespace UnityEngine.UI
     public class Text : MonoBehaviour
     {
         public string text = string.Empty;
-        public Color color = Color.white;
+        public Color color;
     }
 
     public class Button : MonoBehaviour
