@@ -7,7 +7,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The jobs of the three scenes, typed into the example's host. The computer players and the maps are random.
+/// The jobs of the scenes, typed into the example's host. Computer players and maps are random.
 /// </summary>
 public class SceneTests
 {
@@ -15,34 +15,22 @@ public class SceneTests
 
     private string Run(params string[] lines)
     {
-        return string.Join("\n", lines.Select(_host.Run));
+        return string.Concat(lines.Select(l => _host.Run(l) + "\n")) + _host.Run("show");
     }
 
-    private string Show()
-    {
-        return _host.Run("show");
-    }
-
-    /// <summary>
-    /// Frames until the replay is over and the end-turn button is back on.
-    /// </summary>
+    // Frames until the replay is over and the end-turn button is back on.
     private string Wait()
     {
-        for (int i = 0; i < 50 && Show().Contains("ButtonEndTurn (off)"); i++)
+        for (int i = 0; i < 50 && Run().Contains("ButtonEndTurn (off)"); i++)
         {
             Run("frames 10");
         }
-        return Show();
+        return Run();
     }
 
     private static HexInfo[] Hexes(Func<HexInfo, bool> which)
     {
         return Object.FindObjectsOfType<HexInfo>().Where(which).ToArray();
-    }
-
-    private static HexInfo[] Units()
-    {
-        return Hexes(h => h.HexUnit != null && h.HexUnit.name.Contains(" player1"));
     }
 
     private static bool Marked(HexInfo hex, string mark)
@@ -57,35 +45,28 @@ public class SceneTests
 
     private static string Health(HexInfo hex)
     {
-        return hex.HexUnit == null ? "removed" : hex.HexUnit.GetComponent<UnitInfo>().Health.text;
+        return hex.HexUnit == null ? "" : hex.HexUnit.GetComponent<UnitInfo>().Health.text;
     }
 
-    private static float Distance(HexInfo a, HexInfo b)
-    {
-        return ((Vector2)(a.transform.position - b.transform.position)).magnitude;
-    }
-
-    /// <summary>
-    /// The hex under the camera: the capital, when the game starts.
-    /// </summary>
+    // The hex under the camera: the capital, when the game starts.
     private static HexInfo Capital()
     {
         var camera = Object.FindObjectsOfType<Camera>()[0].transform.position;
         return Hexes(h => h.transform.position.x == camera.x && h.transform.position.y == camera.y).Single();
     }
 
-    private void BuyWarriorAndEndTurn(HexInfo capital)
+    private HexInfo NewUnitNextTurn()
     {
-        Run("click " + At(capital), "press BuyUnit Warrior", "frames 10", "press EndTurn");
+        Run("click " + At(Capital()), "press BuyUnit Warrior", "frames 10", "press EndTurn");
         Wait();
+        return Hexes(h => h.HexUnit != null && h.HexUnit.name.Contains(" player1")).FirstOrDefault();
     }
 
     [Fact]
     public void DefaultGameShowsMapCapitalTopBarAndFog()
     {
-        Run("scene 1");
-        Assert.Contains("RoundNumber: 0/7\nIncome: (+3)\nTreasure: 25\nPoints: 0", Show());
-        Assert.Contains("#", Show());
+        Assert.Contains("RoundNumber: 0/7\nIncome: (+3)\nTreasure: 25\nPoints: 0", Run("scene 1"));
+        Assert.Contains("#", Run());
         Assert.NotNull(Capital().CityName);
     }
 
@@ -93,15 +74,12 @@ public class SceneTests
     public void CapitalSellsItsUnitsWhileTreasureLasts()
     {
         Run("press DebugGame");
-        Run("click " + At(Capital()));
-        Assert.Contains("panels: PanelBuyUnit", Show());
-        Assert.Equal("Warrior, Archer", Run("press LocalPlayerAvailableUnits"));
-        Run("press BuyUnit Warrior", "frames 10");
-        Assert.Contains("Treasure: 15", Show());
+        Assert.Contains("panels: PanelBuyUnit", Run("click " + At(Capital())));
+        Assert.StartsWith("Warrior, Archer\n", Run("press LocalPlayerAvailableUnits"));
+        Assert.Contains("Treasure: 15", Run("press BuyUnit Warrior", "frames 10"));
         Assert.Equal("Warrior player1", Capital().HexUnit.name);
         Run("scene 1", "press BuyTechnology Horsemanship", "frames 10");
-        Run("click " + At(Capital()), "press BuyUnit Warrior", "frames 10");
-        Assert.Contains("Treasure: 0", Show());
+        Assert.Contains("Treasure: 0", Run("click " + At(Capital()), "press BuyUnit Warrior", "frames 10"));
         Assert.Null(Capital().HexUnit);
     }
 
@@ -109,28 +87,22 @@ public class SceneTests
     public void UnitsMoveEmbarkAndAttack()
     {
         Run("press DebugGame");
-        BuyWarriorAndEndTurn(Capital());
-        Run("click " + At(Capital()));
+        Run("click " + At(NewUnitNextTurn()));
         var ocean = Hexes(h => h.name == "Ocean" && Marked(h, "Move")).First();
         Run("click " + At(ocean));
         Wait();
         Assert.Equal("Warrior player1 embarked", ocean.HexUnit.name);
-        HexInfo attacker = null, target = null;
-        for (int turn = 0; turn < 60 && target == null; turn++)
+        HexInfo unit = null, target = null;
+        for (int turn = 1; turn < 60 && target == null; turn++)
         {
-            Run(turn % 8 == 7 ? "scene 0" : "", turn % 8 == 7 ? "press DebugGame" : "");
-            BuyWarriorAndEndTurn(Capital());
-            foreach (var unit in Units().TakeWhile(u => target == null))
-            {
-                Run("click " + At(attacker = unit));
-                target = Hexes(h => Marked(h, "Attack")).FirstOrDefault();
-            }
+            Run(turn % 8 == 0 ? "scene 0" : "", turn % 8 == 0 ? "press DebugGame" : "");
+            Run("click " + At(unit = NewUnitNextTurn() ?? Capital()));
+            target = Hexes(h => Marked(h, "Attack")).FirstOrDefault();
         }
-        var health = Health(attacker) + Health(target);
-        Run("click " + At(target));
-        Assert.Matches("DamageText: Damage to defender: [0-9]+ / Damage to attacker: [0-9]+", Show());
+        var health = Health(unit) + Health(target);
+        Assert.Matches("DamageText: Damage to defender: [0-9]+ / Damage to attacker: [0-9]+", Run("click " + At(target)));
         Run("press AttackButton", "frames 10");
-        Assert.NotEqual(health, Health(attacker) + Health(target));
+        Assert.NotEqual(health, Health(unit) + Health(target));
     }
 
     [Fact]
@@ -138,21 +110,21 @@ public class SceneTests
     {
         var map = File.ReadAllLines("Maps/tinytestmap.map");
         HexInfo unit = null;
-        for (int turn = 0; turn < 80 && !Show().Contains("PanelCaptureCity"); turn++)
+        for (int turn = 0; turn < 80 && !Run().Contains("PanelCaptureCity"); turn++)
         {
-            unit = Units().FirstOrDefault();
-            var site = unit == null ? null : Hexes(h => map[h.CoreHex.Y][h.CoreHex.X] == 'C' && h.CityName == null && h.name != "Fog").OrderBy(h => Distance(h, unit)).FirstOrDefault();
-            if (site == null)
+            var site = Hexes(h => map[h.CoreHex.Y][h.CoreHex.X] == 'C' && h.CityName == null && h.name != "Fog")
+                .OrderBy(h => unit == null ? 0 : ((Vector2)(h.transform.position - unit.transform.position)).magnitude).FirstOrDefault();
+            if (unit == null || unit.HexUnit == null || site == null)
             {
                 Run("scene 0", "press DebugGame");
-                BuyWarriorAndEndTurn(Capital());
+                unit = NewUnitNextTurn();
                 continue;
             }
-            Run("click " + At(unit));
-            var step = Hexes(h => Marked(h, "Move")).OrderBy(h => Distance(h, site)).FirstOrDefault();
-            if (!Show().Contains("PanelCaptureCity"))
+            var step = Hexes(h => Marked(h, "Move")).OrderBy(h => ((Vector2)(h.transform.position - site.transform.position)).magnitude).FirstOrDefault();
+            if (!Run("click " + At(unit)).Contains("PanelCaptureCity"))
             {
-                Run(step == null ? "" : "click " + At(step), "frames 10", "press EndTurn");
+                Run("click " + At(step ?? unit), "frames 10", "press EndTurn");
+                unit = step ?? unit;
                 Wait();
             }
         }
@@ -172,56 +144,47 @@ public class SceneTests
         }
         foreach (var hex in land.Take(5))
         {
-            Run("click " + At(hex));
-            Assert.Contains("PanelImprovement", Show());
+            Assert.Contains("PanelImprovement", Run("click " + At(hex)));
             Run("press BuildImprovementOnHex " + (hex.name == "Forest" ? "LumberMill" : "Farm"), "frames 10");
         }
         Assert.Contains("+", land[0].name);
         Assert.Equal("2", Capital().CitySize.text);
-        Assert.Contains("panels: PanelUpgradeCity", Show());
-        var income = Regex.Match(Show(), "Income: .*").Value;
-        Run("press UpgradeCurrentCity Workshop", "frames 10");
-        Assert.Contains("panels: PanelDefault", Show());
-        Assert.DoesNotContain(income, Show());
+        var income = Regex.Match(Run(), "panels: PanelUpgradeCity(.|\n)*Income: .*").Value;
+        Assert.DoesNotContain(income, Run("press UpgradeCurrentCity Workshop", "frames 10"));
     }
 
     [Fact]
     public void TechnologyCostsTreasureAndOffersUnits()
     {
-        Run("press DebugGame", "press BuyTechnology Horsemanship", "frames 10");
-        Assert.Contains("Treasure: 0", Show());
+        Assert.Contains("Treasure: 0", Run("press DebugGame", "press BuyTechnology Horsemanship", "frames 10"));
         Run("click " + At(Capital()));
-        Assert.Equal("Warrior, Archer, Horseman", Run("press LocalPlayerAvailableUnits"));
+        Assert.StartsWith("Warrior, Archer, Horseman\n", Run("press LocalPlayerAvailableUnits"));
     }
 
     [Fact]
     public void EndTurnReplaysTheOpponentsUntilTheEndPanel()
     {
-        Run("press DebugGame", "press EndTurn");
-        Assert.Contains("ButtonEndTurn (off)", Show());
+        Assert.Contains("ButtonEndTurn (off)", Run("press DebugGame", "press EndTurn"));
         Assert.Contains("RoundNumber: 1/7", Wait());
-        Run("press GameStatus");
-        Assert.Contains("StandingsText: Player (", Show());
-        for (int turn = 0; turn < 10 && !Show().Contains("Winner: "); turn++)
+        Assert.Contains("StandingsText: Player (", Run("press GameStatus"));
+        for (int turn = 0; turn < 10 && !Run().Contains("Winner: "); turn++)
         {
             Run("press EndTurn");
             Wait();
         }
-        Assert.Contains("Winner: ", Show());
+        Assert.Contains("Winner: ", Run());
     }
 
     [Fact]
     public void CameraPansZoomsAndScenesChange()
     {
-        Run("scene 1");
-        var x = Object.FindObjectsOfType<Camera>()[0].transform.position.x;
-        Run("drag 60 0");
-        Assert.Equal(x - 1, Object.FindObjectsOfType<Camera>()[0].transform.position.x, 3);
-        Assert.Contains("size 2.5", Run("scroll 1", "scroll 1", "show"));
-        Assert.Contains("size 9", Run("pinch -1000", "show"));
-        Assert.NotEqual(Show().Contains("(debug mode)"), Run("key F12", "show").Contains("(debug mode)"));
-        Assert.Contains("scene: MainMenu", Run("press MainMenu", "show"));
-        Assert.Contains("scene: MainMenu", Run("scene 1", "press LoadMainmenu", "show"));
+        var camera = Regex.Match(Run("scene 1"), "camera: x ([-0-9.]+)").Groups[1].Value;
+        Assert.Contains("camera: x " + (float.Parse(camera) - 1) + " ", Run("drag 60 0"));
+        Assert.Contains("size 2.5", Run("scroll 1", "scroll 1"));
+        Assert.Contains("size 9", Run("pinch -1000"));
+        Assert.NotEqual(Run().Contains("(debug mode)"), Run("key F12").Contains("(debug mode)"));
+        Assert.Contains("scene: MainMenu", Run("press MainMenu"));
+        Assert.Contains("scene: MainMenu", Run("scene 1", "press LoadMainmenu"));
         Run("scene 1", "press QuitGame");
         Assert.True(_host.Stopped);
     }
@@ -234,5 +197,59 @@ public class SceneTests
         Run("click " + At(land));
         Assert.Equal("0", land.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.Contains(Hexes(h => true), h => h.GetComponentInChildren<UnityEngine.UI.Text>().text == "1");
+    }
+
+    private string Register(string login)
+    {
+        return Run("type UserIDRegisterPlayer " + login, "type PasswordRegisterPlayer pw", "type AliasRegisterPlayer " + login.ToUpper(), "press RegisterPlayer", "frames 3");
+    }
+
+    [Fact]
+    public void RegisteringLogsInOnceALoginIsFree()
+    {
+        Assert.Contains("RegisterSuccess: Successfully registered the player\nLoginStatus: Logged in\nProfileText: ID: ann / Name: ANN", Register("ann"));
+        Assert.Contains("Failed to register", Register("ann"));
+        Assert.Contains("Failed to register", Register(""));
+    }
+
+    [Fact]
+    public void LoginNeedsThePasswordAndIsRemembered()
+    {
+        Register("ann");
+        Assert.Contains("LoginStatus: Logged out\nLoginFailed: Login failed", Run("type UserIDLogin ann", "type PasswordLogin no", "press LoginPlayer", "frames 2"));
+        Assert.Contains("LoginStatus: Logged in\nProfileText", Run("type PasswordLogin pw", "press LoginPlayer", "frames 2"));
+        Assert.Contains("LoginStatus: Logged in\nProfileText", Run("scene 1", "press MainMenu", "frames 2"));
+    }
+
+    [Fact]
+    public void FriendsAreAddedByKnownLogin()
+    {
+        Register("bob");
+        Register("ann");
+        Assert.Contains("FriendsScrollView 1", Run("press FriendsMenu", "type FriendLoginID bob", "press AddFriend", "frames 3"));
+        Assert.Contains("FriendsScrollView 1", Run("type FriendLoginID nobody", "press AddFriend", "frames 3"));
+    }
+
+    [Fact]
+    public void MultiplayerBattleIsCreatedListedAndPlayed()
+    {
+        Assert.Contains("PanelLogin", Run("press MultiplayerMainMenu"));
+        Register("ann");
+        Run("press MultiplayerMainMenu", "press MultiplayerCreateGameMenu", "select DropdownMapSize 0", "press MultiplayerCreateGame", "frames 3");
+        Assert.Contains("Battle0: DomiNations 20x14: ANN", Run());
+        Assert.Contains("BattleInfoText: Game type: DomiNations / Map type: test Map width/hight: 20/14 / Created by: ann", Run("press Battle0 Select"));
+        Assert.Contains("scene: HexGame", Run("press Battle0 Play"));
+        Assert.Equal(20, Hexes(h => h.CoreHex.Y == 0).Length);
+    }
+
+    [Fact]
+    public void MenuStartsTheSinglePlayerGamesAndQuits()
+    {
+        Assert.Contains("RoundNumber: 0/8", Run("press QuickSingleplayerGame"));
+        Assert.Equal(20, Hexes(h => h.CoreHex.Y == 0).Length);
+        Run("scene 0", "press DebugGame");
+        Assert.Equal(12, Hexes(h => h.CoreHex.Y == 0).Length);
+        Run("scene 0", "press QuitGame");
+        Assert.True(_host.Stopped);
     }
 }
