@@ -210,15 +210,19 @@ public class Host
             s += string.Format("\ncity {0} at {1},{2}: level {3}, next in {4}, population {5:0.##}, supply {6:0.##}", h.CityName.text, h.CoreHex.X, h.CoreHex.Y,
                 h.CitySize.text, h.NextLevelPopulation.text.Trim(), h.CityPopulation.value, h.CityUnitSupply.value);
         }
-        return s + string.Concat(hexes.Where(h => h.HexUnit != null).Select(h => string.Format("\nunit {0} at {1},{2}: health {3}", h.HexUnit.name, h.CoreHex.X, h.CoreHex.Y, Health(h))));
+        return s + string.Concat(hexes.Where(h => h.HexUnit != null && h.name != "Fog").Select(h => string.Format("\nunit {0} at {1},{2}: health {3}", h.HexUnit.name, h.CoreHex.X, h.CoreHex.Y, Health(h))));
     }
 
     private static string Cell(HexInfo hex, System.Collections.Generic.List<string> children)
     {
         var terrain = hex.name.Split('+');
+        if (terrain[0] == "Fog")
+        {
+            return "#";
+        }
         var unit = hex.HexUnit == null ? null : hex.HexUnit.name.Split(' ');
-        return (terrain[0] == "DeepOcean" ? "~" : terrain[0] == "Ocean" ? "-" : terrain[0] == "Fog" ? "#" : terrain[0].Substring(0, 1).ToLower())
-            + (terrain.Length > 1 ? Initials(terrain[1]) : "") + (children.Contains("Border") ? "^" : "")
+        return (terrain[0] == "DeepOcean" ? "~" : terrain[0] == "Ocean" ? "-" : terrain[0].Substring(0, 1).ToLower())
+            + string.Concat(terrain.Skip(1).Select(Initials)) + (children.Contains("Border") ? "^" : "")
             + (hex.CityName != null ? "C" + hex.CitySize.text : "")
             + (unit == null ? "" : (unit.Length > 2 ? Initials(unit[0]).ToLower() : Initials(unit[0])) + unit[1].Last() + ":" + Health(hex))
             + (children.Contains("Selected") ? "@" : "") + (children.Contains("Move") ? "*" : "") + (children.Contains("Attack") ? "!" : "")

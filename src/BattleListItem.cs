@@ -17,7 +17,7 @@ public class BattleListItem : MonoBehaviour, IDynamicScrollViewItem
     {
         _battle = GameManager.Current.GlobalGameClient.AllPlayerBattles[index];
         gameObject.name = "Battle" + index;
-        GetComponent<Text>().text = string.Format("{0} {1}x{2}: {3}", _battle.BattleType, _battle.Map.Width, _battle.Map.Height,
+        GetComponent<Text>().text = string.Format("{0} {1} {2}x{3}: {4}", _battle.Id, _battle.BattleType, _battle.Map.Width, _battle.Map.Height,
             string.Join(", ", _battle.Players.Select(p => p.OwningPlayerName)));
     }
 

@@ -284,6 +284,9 @@ public class MainMenu : MonoBehaviour
                     PlayerPrefs.SetString("currentLogin", UserIDRegisterPlayer.text);
                     PlayerPrefs.SetString("currentPassword", PasswordRegisterPlayer.text);
 
+                    // The login handler remembers the login fields, so they take the registered login.
+                    UserIDLogin.text = UserIDRegisterPlayer.text;
+                    PasswordLogin.text = PasswordRegisterPlayer.text;
                     _gameClient.Logon(UserIDRegisterPlayer.text, PasswordRegisterPlayer.text);
                 }
                 else

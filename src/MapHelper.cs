@@ -99,7 +99,8 @@ public class MapHelper
         var hexObject = CurrentGameObjectHexesMap[hex.Id];
         var info = hexObject.GetComponent<HexInfo>();
         hexObject.name = !_disableFogOfWar && !hex.DiscoveredByPlayer(_localPlayerId) ? "Fog"
-            : hex.BuiltImprovement == ImprovementTypeId.None ? hex.HexTypeId.ToString() : hex.HexTypeId + "+" + hex.BuiltImprovement;
+            : hex.HexTypeId + (hex.BuiltImprovement == ImprovementTypeId.None ? string.Empty : "+" + hex.BuiltImprovement)
+            + (_map.Cities.Contains(hex.Id) && (_battle == null || !_battle.AllEstablishedCities.ContainsKey(hex.Id)) ? "+CitySite" : string.Empty);
         if (info.CityName == null && hexObject.name != "Fog" && _battle != null && _battle.AllEstablishedCities.ContainsKey(hex.Id))
         {
             info.CityName = Child(hexObject, "CityName").AddComponent<Text>();

@@ -216,9 +216,9 @@ public class SceneTests
     public void LoginNeedsThePasswordAndIsRemembered()
     {
         Register("ann");
+        Assert.Contains("LoginStatus: Logged in\nProfileText", Run("scene 1", "press MainMenu", "frames 2"));
         Assert.Contains("LoginStatus: Logged out\nLoginFailed: Login failed", Run("type UserIDLogin ann", "type PasswordLogin no", "press LoginPlayer", "frames 2"));
         Assert.Contains("LoginStatus: Logged in\nProfileText", Run("type PasswordLogin pw", "press LoginPlayer", "frames 2"));
-        Assert.Contains("LoginStatus: Logged in\nProfileText", Run("scene 1", "press MainMenu", "frames 2"));
     }
 
     [Fact]
@@ -231,15 +231,19 @@ public class SceneTests
     }
 
     [Fact]
-    public void MultiplayerBattleIsCreatedListedAndPlayed()
+    public void MultiplayerBattleIsCreatedJoinedAndPlayed()
     {
         Assert.Contains("PanelLogin", Run("press MultiplayerMainMenu"));
         Register("ann");
         Run("press MultiplayerMainMenu", "press MultiplayerCreateGameMenu", "select DropdownMapSize 0", "press MultiplayerCreateGame", "frames 3");
-        Assert.Contains("Battle0: DomiNations 20x14: ANN", Run());
+        var battleId = Regex.Match(Run(), "Battle0: (\\S+) DomiNations 20x14: ANN").Groups[1].Value;
         Assert.Contains("BattleInfoText: Game type: DomiNations / Map type: test Map width/hight: 20/14 / Created by: ann", Run("press Battle0 Select"));
+        Register("bob");
+        Assert.Contains("JoinSuccess: Successfully joined game", Run("type JoinBattleGUID " + battleId, "press JoinMultiplayerGameByCode", "frames 2"));
+        Run("type UserIDLogin ann", "type PasswordLogin pw", "press LoginPlayer", "press MultiplayerMainMenu", "frames 3");
         Assert.Contains("scene: HexGame", Run("press Battle0 Play"));
         Assert.Equal(20, Hexes(h => h.CoreHex.Y == 0).Length);
+        Assert.Contains("PanelWaitingForOpponent", Run("press EndTurn"));
     }
 
     [Fact]
