@@ -137,12 +137,12 @@ public class SceneTests
     public void ImprovementsGrowTheCityToAnUpgrade()
     {
         HexInfo[] land = { };
-        while (land.Length < 5)
+        while (land.Length < 3)
         {
             Run("scene 1");
             land = Hexes(h => Marked(h, "Border") && h.CityName == null && new[] { "Grass", "Plains", "Forest" }.Contains(h.name));
         }
-        foreach (var hex in land.Take(5))
+        foreach (var hex in land.Take(3))
         {
             Assert.Contains("PanelImprovement", Run("click " + At(hex)));
             Run("press BuildImprovementOnHex " + (hex.name == "Forest" ? "LumberMill" : "Farm"), "frames 10");

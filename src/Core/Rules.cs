@@ -52,11 +52,11 @@ namespace BillionWorlds.Core
 
         public static readonly Dictionary<ImprovementTypeId, ImprovementType> Improvements = new Dictionary<ImprovementTypeId, ImprovementType>
         {
-            { ImprovementTypeId.TownCenter, new ImprovementType { Terrains = new[] { HexTypeId.Grass, HexTypeId.Plains, HexTypeId.Desert }, Cost = 15, Population = 1 } },
-            { ImprovementTypeId.Farm, new ImprovementType { Terrains = new[] { HexTypeId.Grass, HexTypeId.Plains }, Cost = 5, Population = 2 } },
-            { ImprovementTypeId.LumberMill, new ImprovementType { Terrains = new[] { HexTypeId.Forest }, Cost = 5, Population = 2 } },
-            { ImprovementTypeId.Mine, new ImprovementType { Terrains = new[] { HexTypeId.Hills, HexTypeId.Mountain }, Resource = ImprovementTypeId.Gold, Technology = TechnologyTypeId.Mining, Cost = 8, Population = 3 } },
-            { ImprovementTypeId.OilWell, new ImprovementType { Terrains = new HexTypeId[0], Resource = ImprovementTypeId.Oil, Technology = TechnologyTypeId.Engineering, Cost = 10, Population = 4 } },
+            { ImprovementTypeId.TownCenter, new ImprovementType { Terrains = new[] { HexTypeId.Grass, HexTypeId.Plains, HexTypeId.Desert }, Cost = 15, Population = 2 } },
+            { ImprovementTypeId.Farm, new ImprovementType { Terrains = new[] { HexTypeId.Grass, HexTypeId.Plains }, Cost = 5, Population = 4 } },
+            { ImprovementTypeId.LumberMill, new ImprovementType { Terrains = new[] { HexTypeId.Forest }, Cost = 5, Population = 4 } },
+            { ImprovementTypeId.Mine, new ImprovementType { Terrains = new[] { HexTypeId.Hills, HexTypeId.Mountain }, Resource = ImprovementTypeId.Gold, Technology = TechnologyTypeId.Mining, Cost = 8, Population = 5 } },
+            { ImprovementTypeId.OilWell, new ImprovementType { Terrains = new HexTypeId[0], Resource = ImprovementTypeId.Oil, Technology = TechnologyTypeId.Engineering, Cost = 10, Population = 6 } },
         };
 
         public static readonly Dictionary<TechnologyTypeId, int> TechnologyCosts = new Dictionary<TechnologyTypeId, int>
