@@ -85,6 +85,7 @@ namespace BillionWorlds.Server
             foreach (var seat in battle.Players.Skip(1))
             {
                 seat.OwningPlayerId = Guid.NewGuid().ToString();
+                seat.OwningPlayerName = "Open seat";
                 seat.IsComputer = false;
                 _openSeats.Add(seat);
             }
