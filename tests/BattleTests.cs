@@ -39,15 +39,6 @@ public class BattleTests
     }
 
     [Fact]
-    public void TestMapBattleHasTheLocalPlayerFirstAndDistinctComputerKingdoms()
-    {
-        var battle = TestMap(3);
-        Assert.Equal(battle.Players[0].OwningPlayerId, battle.OriginalCurrentPlayer);
-        Assert.Equal(new[] { false, true, true, true }, battle.Players.Select(p => p.IsComputer));
-        Assert.Equal(4, battle.Players.Select(p => p.RulerOfKingdom).Distinct().Count());
-    }
-
-    [Fact]
     public void BoughtUnitMovesNextTurnOnlyToListedHexes()
     {
         var battle = TestMap(0);

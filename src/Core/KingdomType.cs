@@ -2,12 +2,11 @@ namespace BillionWorlds.Core
 {
     public class KingdomType
     {
-        public KingdomTypeId Id { get; private set; }
         public string Name { get; private set; }
 
         public static KingdomType LookupType(KingdomTypeId id)
         {
-            return new KingdomType { Id = id, Name = id == KingdomTypeId.None ? "Random" : id + " kingdom" };
+            return new KingdomType { Name = id == KingdomTypeId.None ? "Random" : id + " kingdom" };
         }
     }
 }

@@ -108,7 +108,7 @@ namespace BillionWorlds.Core
             return _hexes[x, y];
         }
 
-        public List<Hex> Neighbours(Hex hex)
+        internal List<Hex> Neighbours(Hex hex)
         {
             var result = new List<Hex>();
             int shift = hex.Y % 2;
@@ -124,14 +124,14 @@ namespace BillionWorlds.Core
             return result;
         }
 
-        public int Distance(Hex a, Hex b)
+        internal int Distance(Hex a, Hex b)
         {
             int dq = (a.X - (a.Y - (a.Y & 1)) / 2) - (b.X - (b.Y - (b.Y & 1)) / 2);
             int dr = a.Y - b.Y;
             return (Math.Abs(dq) + Math.Abs(dr) + Math.Abs(dq + dr)) / 2;
         }
 
-        public List<Hex> HexesWithin(Hex centre, int radius)
+        internal List<Hex> HexesWithin(Hex centre, int radius)
         {
             var result = new List<Hex>();
             foreach (var hex in AllHexes)
