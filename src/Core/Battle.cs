@@ -194,14 +194,10 @@ namespace BillionWorlds.Core
             var type = Rules.Units[unitTypeId];
             if (city == null || LiveUnit(hex) != null
                 || !Technology.GetAllUnitsAvailable(player, inCity ? UnitPurchaseType.City : UnitPurchaseType.Town).Contains(unitTypeId)
-                || (!free && player.Treasure < type.Cost)
-                || (!ignoreSupply && city.UnitsSuppliedByCity(this).Count >= city.CurrentUnitSupplyCapacity()))
+                || (!ignoreSupply && city.UnitsSuppliedByCity(this).Count >= city.CurrentUnitSupplyCapacity())
+                || (!free && !TryPay(player, type.Cost)))
             {
                 return;
-            }
-            if (!free)
-            {
-                player.Treasure -= type.Cost;
             }
             var unit = new Unit
             {
