@@ -85,6 +85,9 @@ public class MainMenu : MonoBehaviour
 
     private GameClient _gameClient;
 
+    // The password is kept for this run only; the preferences keep the login alone.
+    private static string _password = string.Empty;
+
     List<Battle> _battleList = new List<Battle>();
     public List<PlayerInfo> CurrentNewGameFriendsList { get; set; } = new List<PlayerInfo>();
     /// <summary>
@@ -144,7 +147,7 @@ public class MainMenu : MonoBehaviour
 
         // Try login with old login/password
         string userId = PlayerPrefs.GetString("currentLogin", string.Empty);
-        string userPassword = PlayerPrefs.GetString("currentPassword", string.Empty);
+        string userPassword = _password;
 
         UserIDLogin.text = userId;
         PasswordLogin.text = userPassword;
@@ -258,7 +261,7 @@ public class MainMenu : MonoBehaviour
                     LoginStatus.color = Color.green;
                     LoginStatus.text = "Logged in";
                     PlayerPrefs.SetString("currentLogin", UserIDLogin.text);
-                    PlayerPrefs.SetString("currentPassword", PasswordLogin.text);
+                    _password = PasswordLogin.text;
 
                     PanelLogin.SetActive(false);
                     PanelRegister.SetActive(false);
@@ -282,7 +285,7 @@ public class MainMenu : MonoBehaviour
                     RegisterSuccess.text = "Successfully registered the player";
 
                     PlayerPrefs.SetString("currentLogin", UserIDRegisterPlayer.text);
-                    PlayerPrefs.SetString("currentPassword", PasswordRegisterPlayer.text);
+                    _password = PasswordRegisterPlayer.text;
 
                     // The login handler remembers the login fields, so they take the registered login.
                     UserIDLogin.text = UserIDRegisterPlayer.text;
