@@ -374,10 +374,10 @@ public class HexGame : MonoBehaviour
     {
         var playerContext = _currentBattle.GetPlayerContext(_localPlayerID);
 
-        // Integer division turns the running turn count into a round. For example, turn 7 with 3
-        // players shows round 2, and 30 total turns with 3 players shows 10 rounds.
-        var currentRound = _currentBattle.CurrentTurnNumber / _currentBattle.TotalPlayers;
-        var totalRounds = _currentBattle.TotalBattleTurns / _currentBattle.TotalPlayers;
+        // Turns count from 1 and a round is one turn of each player. For example, turn 7 with 3
+        // players shows round 3, and 30 total turns with 3 players shows 10 rounds.
+        var currentRound = (_currentBattle.CurrentTurnNumber - 1) / _currentBattle.TotalPlayers + 1;
+        var totalRounds = (_currentBattle.TotalBattleTurns - 1) / _currentBattle.TotalPlayers + 1;
 
         RoundNumber.text = currentRound + "/" + totalRounds.ToString();
 

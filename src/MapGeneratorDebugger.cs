@@ -199,7 +199,7 @@ public class MapGeneratorDebugger : MonoBehaviour
 
     void UpdateZoom()
     {
-        Cam1.orthographicSize = Cam1.orthographicSize - Input.GetAxis("Mouse ScrollWheel") * sensitivity;
+        Cam1.orthographicSize = Mathf.Max(Cam1.orthographicSize - Input.GetAxis("Mouse ScrollWheel") * sensitivity, 2.5f);
     }
 
     #endregion

@@ -65,7 +65,7 @@ public class SceneTests
     [Fact]
     public void DefaultGameShowsMapCapitalTopBarAndFog()
     {
-        Assert.Contains("RoundNumber: 0/7\nIncome: (+3)\nTreasure: 25\nPoints: 0", Run("scene 1"));
+        Assert.Contains("RoundNumber: 1/8\nIncome: (+3)\nTreasure: 25\nPoints: 0", Run("scene 1"));
         Assert.Contains("#", Run());
         Assert.NotNull(Capital().CityName);
     }
@@ -165,7 +165,7 @@ public class SceneTests
     public void EndTurnReplaysTheOpponentsUntilTheEndPanel()
     {
         Assert.Contains("ButtonEndTurn (off)", Run("press DebugGame", "press EndTurn"));
-        Assert.Contains("RoundNumber: 1/7", Wait());
+        Assert.Contains("RoundNumber: 2/8", Wait());
         Assert.Contains("StandingsText: Player (", Run("press GameStatus"));
         for (int turn = 0; turn < 10 && !Run().Contains("Winner: "); turn++)
         {
@@ -216,6 +216,7 @@ public class SceneTests
     public void LoginNeedsThePasswordAndIsRemembered()
     {
         Register("ann");
+        Assert.Empty(PlayerPrefs.GetString("currentPassword", string.Empty));
         Assert.Contains("LoginStatus: Logged in\nProfileText", Run("scene 1", "press MainMenu", "frames 2"));
         Assert.Contains("LoginStatus: Logged out\nLoginFailed: Login failed", Run("type UserIDLogin ann", "type PasswordLogin no", "press LoginPlayer", "frames 2"));
         Assert.Contains("LoginStatus: Logged in\nProfileText", Run("type PasswordLogin pw", "press LoginPlayer", "frames 2"));
@@ -249,7 +250,7 @@ public class SceneTests
     [Fact]
     public void MenuStartsTheSinglePlayerGamesAndQuits()
     {
-        Assert.Contains("RoundNumber: 0/8", Run("press QuickSingleplayerGame"));
+        Assert.Contains("RoundNumber: 1/9", Run("press QuickSingleplayerGame"));
         Assert.Equal(20, Hexes(h => h.CoreHex.Y == 0).Length);
         Run("scene 0", "press DebugGame");
         Assert.Equal(12, Hexes(h => h.CoreHex.Y == 0).Length);
