@@ -997,7 +997,9 @@ public class HexGame : MonoBehaviour
 
     public void AttackButton()
     {
-        if (_currentAttackUnit != null && _currentAttackHex != null)
+        // A target left from an earlier turn is attacked only if it still can be; DoMove would move
+        // onto a hex the enemy has left.
+        if (_currentAttackUnit != null && _currentAttackHex != null && ValidAttack(_currentAttackUnit, _currentAttackHex))
         {
             _currentBattle.DoMove(_currentAttackUnit, _currentAttackHex);
         }
@@ -1070,7 +1072,9 @@ public class HexGame : MonoBehaviour
             // as a click.
             if (Input.GetMouseButtonUp(0))
             {
-                if (!EventSystem.current.IsPointerOverGameObject() && MouseHex.collider.gameObject.GetComponent<HexInfo>() != null)
+                // Clicks while moves replay or an opponent plays are ignored, so the selection an
+                // open panel acts on stays.
+                if (!EventSystem.current.IsPointerOverGameObject() && MouseHex.collider.gameObject.GetComponent<HexInfo>() != null && !IsWaiting())
                 {
                     // Any pending attack target is dropped on every hex click; an attack must be
                     // confirmed before clicking elsewhere.
@@ -1209,7 +1213,8 @@ public class HexGame : MonoBehaviour
             // for the next click.
             CurrentlySelectedUnit = hexInfo.HexUnit;
 
-            if (hexUnit != null)
+            // A unit killed on the hex stays there in the battle but counts as none.
+            if (hexUnit != null && !hexUnit.IsDestroyed)
             {
                 if (isCurrentPlayer && hexUnit.OwningPlayer == _localPlayerID)
                 {

@@ -298,7 +298,7 @@ public class MainMenu : MonoBehaviour
                 }
                 break;
             case MacroEventType.GetFriends:
-                if (args.Success && _gameClient.Friends.Count > 0)
+                if (args.Success)
                 {
                     FriendsScrollView.totalItemCount = _gameClient.Friends.Count;
                     FriendsScrollView.refresh();
@@ -311,7 +311,7 @@ public class MainMenu : MonoBehaviour
                 }
                 break;
             case MacroEventType.GetPlayerBattles:
-                if (args.Success && _gameClient.AllPlayerBattles.Count > 0)
+                if (args.Success)
                 {
                     battleScrollView.totalItemCount = _gameClient.AllPlayerBattles.Count;
                     battleScrollView.refresh();

@@ -106,6 +106,12 @@ public class MapGeneratorDebugger : MonoBehaviour
                     SelectedHex = MouseHex.collider.gameObject;
                     var HexInfo = SelectedHex.GetComponent<HexInfo>();
 
+                    // Hexes the search does not reach, such as other islands, show no distance.
+                    foreach (var hexObject in _currentUnityMap.CurrentGameObjectHexesMap.Values)
+                    {
+                        hexObject.GetComponent<HexInfo>().debugCurrentDistance = -1;
+                    }
+
                     foreach (var dist in _map.BFS(HexInfo.CoreHex, UnitBaseType.Land))
                     {
                         this._currentUnityMap.CurrentGameObjectHexesMap[dist.Key.Id].GetComponent<HexInfo>().debugCurrentDistance = dist.Value; 

@@ -142,9 +142,12 @@ public class SceneTests
             Run("scene 1");
             land = Hexes(h => Marked(h, "Border") && h.CityName == null && new[] { "Grass", "Plains", "Forest" }.Contains(h.name));
         }
+        // The first panel stays open over the end of the turn and a click while the opponents play.
+        Run("click " + At(land[0]), "press EndTurn", "click " + At(land[1]));
+        Wait();
         foreach (var hex in land.Take(3))
         {
-            Assert.Contains("PanelImprovement", Run("click " + At(hex)));
+            Assert.Contains("PanelImprovement", Run(hex == land[0] ? "" : "click " + At(hex)));
             Run("press BuildImprovementOnHex " + (hex.name == "Forest" ? "LumberMill" : "Farm"), "frames 10");
         }
         Assert.Contains("+", land[0].name);
@@ -197,6 +200,8 @@ public class SceneTests
         Run("click " + At(land));
         Assert.Equal("0", land.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.Contains(Hexes(h => true), h => h.GetComponentInChildren<UnityEngine.UI.Text>().text == "1");
+        Run("click " + At(Hexes(h => h.name == "Grass" && h.GetComponentInChildren<UnityEngine.UI.Text>().text == "").First()));
+        Assert.Equal("", land.GetComponentInChildren<UnityEngine.UI.Text>().text);
     }
 
     private string Register(string login)
@@ -229,6 +234,8 @@ public class SceneTests
         Register("ann");
         Assert.Contains("FriendsScrollView 1", Run("press FriendsMenu", "type FriendLoginID bob", "press AddFriend", "frames 3"));
         Assert.Contains("FriendsScrollView 1", Run("type FriendLoginID nobody", "press AddFriend", "frames 3"));
+        Register("carl");
+        Assert.Contains(", FriendsScrollView 0,", Run("press FriendsMenu", "frames 3"));
     }
 
     [Fact]
