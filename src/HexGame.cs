@@ -1093,10 +1093,7 @@ public class HexGame : MonoBehaviour
 
                     var selectedHexInfo = SelectedHex.GetComponent<HexInfo>();
 
-                    if (!IsWaiting())
-                    {
-                        HexClicked(selectedHexInfo, lastHexInfo);
-                    }
+                    HexClicked(selectedHexInfo, lastHexInfo);
                 }
             }
         }
