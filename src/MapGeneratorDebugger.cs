@@ -91,20 +91,14 @@ public class MapGeneratorDebugger : MonoBehaviour
     void MousePosition()
     {
         //2DCast
-        var Ray = Cam1.ScreenPointToRay(MousePos);
-        if (Physics.Raycast(Ray, out MouseHex, 100.0f))
+        var ray = Cam1.ScreenPointToRay(MousePos);
+        if (Physics.Raycast(ray, out MouseHex, 100.0f))
         {
             if (Input.GetMouseButtonUp(0) && !UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject())
                 if (MouseHex.collider.gameObject.GetComponent<HexInfo>() != null)
                 {
-                    var LastHex = SelectedHex;
-                    if (LastHex != null)
-                    {
-                        var LastOne = LastHex.GetComponent<HexInfo>();
-                    }
-
                     SelectedHex = MouseHex.collider.gameObject;
-                    var HexInfo = SelectedHex.GetComponent<HexInfo>();
+                    var hexInfo = SelectedHex.GetComponent<HexInfo>();
 
                     // Hexes the search does not reach, such as other islands, show no distance.
                     foreach (var hexObject in _currentUnityMap.CurrentGameObjectHexesMap.Values)
@@ -112,7 +106,7 @@ public class MapGeneratorDebugger : MonoBehaviour
                         hexObject.GetComponent<HexInfo>().debugCurrentDistance = -1;
                     }
 
-                    foreach (var dist in _map.BFS(HexInfo.CoreHex, UnitBaseType.Land))
+                    foreach (var dist in _map.BFS(hexInfo.CoreHex, UnitBaseType.Land))
                     {
                         this._currentUnityMap.CurrentGameObjectHexesMap[dist.Key.Id].GetComponent<HexInfo>().debugCurrentDistance = dist.Value; 
                     }
@@ -141,10 +135,10 @@ public class MapGeneratorDebugger : MonoBehaviour
                 perlinFrequency, perlinOctaveCount, isPerlinSeeded,
                 CityType, MapClimate, MapResources);
 
-        var rnd2 = new System.Random();
+        var random = new System.Random();
         foreach (var hex in _map.AllHexes)
         {
-            if (hex.HexTypeId == HexTypeId.Water && (rnd2.Next(100) > 90))
+            if (hex.HexTypeId == HexTypeId.Water && (random.Next(100) > 90))
             {
                 hex.BuiltImprovement = ImprovementTypeId.Oil;
             }
@@ -181,10 +175,7 @@ public class MapGeneratorDebugger : MonoBehaviour
         // I need to inverse the result since it inverses the drag the view
 
 
-        // not really needed/useful, can just get rid of the variable all together
-        Vector3 position = camera_position + direction;
-
-        Cam1.transform.position = position;
+        Cam1.transform.position = camera_position + direction;
     }
 
     void UpdateCamera()
