@@ -399,14 +399,14 @@ public class HexGame : MonoBehaviour
                     // of 18 give (18-10)/(30-10) = 0.4. At level 1 it is simply population over
                     // the first threshold.
                     hexInfo.CityPopulation.value = (float)(cityInfo.Value.Population - cityInfo.Value.GetLevelUpPopulation(cityInfo.Value.Level - 1)) /
-                        (float)(cityInfo.Value.GetLevelUpPopulation() - cityInfo.Value.GetLevelUpPopulation(cityInfo.Value.Level - 1));
+                        (cityInfo.Value.GetLevelUpPopulation() - cityInfo.Value.GetLevelUpPopulation(cityInfo.Value.Level - 1));
                 }
                 else
                 {
-                    hexInfo.CityPopulation.value = (float)cityInfo.Value.Population / (float)cityInfo.Value.GetLevelUpPopulation();
+                    hexInfo.CityPopulation.value = (float)cityInfo.Value.Population / cityInfo.Value.GetLevelUpPopulation();
                 }
 
-                hexInfo.CityUnitSupply.value = (float)cityInfo.Value.UnitsSuppliedByCity(_currentBattle).Count / (float)cityInfo.Value.CurrentUnitSupplyCapacity();
+                hexInfo.CityUnitSupply.value = (float)cityInfo.Value.UnitsSuppliedByCity(_currentBattle).Count / cityInfo.Value.CurrentUnitSupplyCapacity();
 
                 hexInfo.CityName.text = cityInfo.Value.Name;
                 // Shows how much population is still needed to reach the next level.
@@ -659,12 +659,11 @@ public class HexGame : MonoBehaviour
 
     private void Heal(Move move)
     {
-        GameObject _currentHexObject = _currentUnityMap.CurrentGameObjectHexesMap[move.Hexid];
-        HexInfo info = _currentHexObject.GetComponent<HexInfo>();
+        GameObject hexObject = _currentUnityMap.CurrentGameObjectHexesMap[move.Hexid];
+        HexInfo info = hexObject.GetComponent<HexInfo>();
         // The health label is the first Text under the unit object. Its value is taken from the
         // battle's unit, not from the move.
-        Component healthComponent = info.HexUnit.GetComponentInChildren(typeof(Text));
-        Text healthText = (Text)healthComponent;
+        Text healthText = info.HexUnit.GetComponentInChildren<Text>();
         healthText.text = _currentBattle.GetUnit(info.CoreHex.CurrentUnit).Health.ToString();
     }
 
@@ -721,7 +720,7 @@ public class HexGame : MonoBehaviour
 
     #endregion
 
-    #region GENEREATGEMAPBW
+    #region Map
 
     private void GenereateMapBW()
     {
@@ -744,8 +743,8 @@ public class HexGame : MonoBehaviour
     {
         GameManager.Current.Log("VisualizeAttack - attacker: " + attacker + " damagedAttacker: " + damagedAttacker);
         LogUnitInformation(unitInformation);
-        GameObject _currentHexObject = _currentUnityMap.CurrentGameObjectHexesMap[unitInformation.Location];
-        HexInfo info = _currentHexObject.GetComponent<HexInfo>();
+        GameObject hexObject = _currentUnityMap.CurrentGameObjectHexesMap[unitInformation.Location];
+        HexInfo info = hexObject.GetComponent<HexInfo>();
         UnitInfo unitComponent = info.HexUnit.GetComponentInChildren<UnitInfo>();
 
         // The previous health comes from the number shown on the unit's label, so that text must
@@ -883,8 +882,6 @@ public class HexGame : MonoBehaviour
             //heal
             if (hexInfoTo.HexUnit != null &&  moveTo.CurrentUnit != null)
             {
-                 _currentBattle.GetUnit(moveTo.CurrentUnit);
-
                  hexInfoTo.HexUnit.GetComponentInChildren<UnitInfo>().UpdateUnitShield(move.UnitInformation.DefensiveMultiplier);
             }
 
@@ -1023,11 +1020,9 @@ public class HexGame : MonoBehaviour
         // camera.
         screen_world_point *= -1;
 
-        // Calculate a vector based on the direction you want to move in.
-        Vector3 v = camera_position + screen_world_point; //start point + input delta
         // The offset is applied to the camera position stored at press time, not to the current
         // one, so the camera does not accumulate movement frame by frame.
-        MainCamera.transform.position = v;
+        MainCamera.transform.position = camera_position + screen_world_point; //start point + input delta
     }
 
     /// <summary>
