@@ -171,7 +171,7 @@ public class MainMenu : MonoBehaviour
         {
             DropdownMapSize.options.Add(new Dropdown.OptionData(x));
         }
-        DropdownMapSize.value = 2;
+        DropdownMapSize.value = (int)MapSize.Medium;
 
         var mapType = Enum.GetNames(typeof(MapType));
 
@@ -180,7 +180,7 @@ public class MainMenu : MonoBehaviour
         {
             DropdownMapType.options.Add(new Dropdown.OptionData(x));
         }
-        DropdownMapType.value = 2;
+        DropdownMapType.value = (int)MapType.IslandsAndPeninsulas;
 
         var mapClimate = Enum.GetNames(typeof(MapClimate));
 
@@ -189,7 +189,7 @@ public class MainMenu : MonoBehaviour
         {
             DropdownMapClimate.options.Add(new Dropdown.OptionData(x));
         }
-        DropdownMapClimate.value = 1;
+        DropdownMapClimate.value = (int)MapClimate.Fertile;
 
         var cityType = Enum.GetNames(typeof(CityType));
 
@@ -198,7 +198,7 @@ public class MainMenu : MonoBehaviour
         {
             DropdownCityType.options.Add(new Dropdown.OptionData(x));
         }
-        DropdownCityType.value = 1;
+        DropdownCityType.value = (int)CityType.Normal;
 
         var mapResources = Enum.GetNames(typeof(MapResources));
 
@@ -207,7 +207,7 @@ public class MainMenu : MonoBehaviour
         {
             DropdownMapResources.options.Add(new Dropdown.OptionData(x));
         }
-        DropdownMapResources.value = 1;
+        DropdownMapResources.value = (int)MapResources.Normal;
     }
 
     private void GlobalGameClient_EventHandlers(object sender, GameEventArgs args)
