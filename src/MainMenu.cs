@@ -147,14 +147,13 @@ public class MainMenu : MonoBehaviour
 
         // Try login with old login/password
         string userId = PlayerPrefs.GetString("currentLogin", string.Empty);
-        string userPassword = _password;
 
         UserIDLogin.text = userId;
-        PasswordLogin.text = userPassword;
+        PasswordLogin.text = _password;
 
-        if (!string.IsNullOrEmpty(userId) && !string.IsNullOrEmpty(userPassword))
+        if (!string.IsNullOrEmpty(userId) && !string.IsNullOrEmpty(_password))
         {
-            _gameClient.Logon(userId, userPassword);
+            _gameClient.Logon(userId, _password);
         }
 
         InitCreateGame();
